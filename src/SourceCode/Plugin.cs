@@ -131,7 +131,7 @@ namespace NjordWeatherService
                     miniPage=Mathf.Clamp(miniPage+direction,0,lastPage);
                     if (!miniMode) {
                         float rowH=tab==0?145f:145f;
-                        float contentH=tab==0 ? 870f : tab==1 ? 505f : 825f;
+                        float contentH=tab==0 ? 870f : daily==null ? 505f : 34+daily.Count*157;
                         scrollPosition.y=Mathf.Clamp(scrollPosition.y+direction*rowH,0f,Mathf.Max(0f,contentH-448f));
                     }
                 }
