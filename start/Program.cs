@@ -66,7 +66,6 @@ public static class Host
                 break;
         }
         PlayerLoop.Frame(events.ToArray());
-        if (events.Count > 0) Input.mousePosition = new Vector3(events.Last().position.x, Screen.height - events.Last().position.y, 0f);
     }
 
     static void Main()

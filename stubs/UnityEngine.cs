@@ -54,7 +54,7 @@ namespace UnityEngine
         public static void Frame(params Event[] events)
         {
             foreach (var c in Live()) c.Send("Update");
-            foreach (var e in events.Append(new Event { type = EventType.Repaint, position = Input.Pointer() }))
+            foreach (var e in events.Append(new Event { type = EventType.Repaint }))
             {
                 GUI.Begin(e);
                 foreach (var c in Live()) c.Send("OnGUI");
@@ -117,7 +117,7 @@ namespace UnityEngine
         public static float Repeat(float t, float length) => t - (float)Math.Floor(t / length) * length;
     }
 
-    public static class Screen { public static int width = 1920, height = 1080; }
+    public static class Screen { public static int width, height; }
 
     public static class Time { public static float realtimeSinceStartup; }
 
@@ -148,7 +148,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => pressed.Contains(k);
         public static bool GetMouseButton(int b) => buttons.Contains(b);
-        internal static Vector2 Pointer() => new Vector2(mousePosition.x, Screen.height - mousePosition.y);
     }
 
     /// A seeded generator of its own (splitmix64): the same seed gives the same numbers.

@@ -56,7 +56,7 @@ namespace UnityEngine
 
         internal static void Begin(Event e)
         {
-            Event.current = e; drawn.Clear(); saved.Clear();
+            Event.current = e; drawn.Clear();
             matrix = Matrix4x4.Scale(new Vector3(1f, 1f, 1f)); enabled = true; color = Color.white;
             offset = Vector2.zero; clip = new Rect(0f, 0f, Screen.width, Screen.height);
         }
@@ -89,7 +89,7 @@ namespace UnityEngine
             Event e = Event.current;
             if (e.type != EventType.MouseDrag) return;
             Vector2 start = e.position - e.delta;
-            if (enabled && r.Contains(ToLocal(start)) && clip.Contains(start)) moved = new Vector2(e.delta.x / matrix.m00, e.delta.y / matrix.m11);
+            if (enabled && r.Contains(ToLocal(start))) moved = new Vector2(e.delta.x / matrix.m00, e.delta.y / matrix.m11);
         }
 
         public static Vector2 BeginScrollView(Rect view, Vector2 scroll, Rect content)
