@@ -27,7 +27,7 @@ namespace NjordWeatherService
         internal static ConfigEntry<KeyCode> NextBiomeKey;
         internal static ConfigEntry<KeyCode> CurrentBiomeKey;
         internal static ConfigEntry<KeyCode>[] DirectBiomeKeys = new ConfigEntry<KeyCode>[9];
-        private HarmonyLib.Harmony harmony;
+        private Harmony harmony;
 
         private void Awake()
         {
@@ -130,7 +130,7 @@ namespace NjordWeatherService
                     int lastPage=((tab==0?24:tab==1?9:15)-1)/4;
                     miniPage=Mathf.Clamp(miniPage+direction,0,lastPage);
                     if (!miniMode) {
-                        float rowH=tab==0?145f:145f;
+                        float rowH=145f;
                         float contentH=tab==0 ? 870f : daily==null ? 505f : 34+daily.Count*157;
                         scrollPosition.y=Mathf.Clamp(scrollPosition.y+direction*rowH,0f,Mathf.Max(0f,contentH-448f));
                     }
@@ -216,7 +216,6 @@ namespace NjordWeatherService
         private void Refresh()
         {
             if (EnvMan.instance == null || Player.m_localPlayer == null || ZNet.instance == null) { forecast = null; return; }
-            double now = ZNet.instance.GetTimeSeconds();
             Heightmap.Biome biome = biomeChosen ? selectedBiome : Player.m_localPlayer.GetCurrentBiome();
             if ((forecast != null || daily != null) && tab == lastTab && biome == lastBiome && Time.realtimeSinceStartup >= lastUpdate && Time.realtimeSinceStartup - lastUpdate < 60.0)
                 return;
