@@ -154,8 +154,8 @@ namespace NjordWeatherService
         private void OnDestroy()
         {
             if (instance == this) instance = null;
-            foreach (var local in new[] { background, tile, dark, selected })
-                if (local != null) Destroy(local);
+            foreach (var texture in new[] { background, tile, dark, selected })
+                if (texture != null) Destroy(texture);
         }
         private static bool MapIsOpen()
         {

@@ -158,9 +158,9 @@ namespace NjordWeatherService
                 int[] octaves = { 1, 2, 4, 8 };
                 foreach (int octave in octaves)
                 {
-                    long t2 = env.m_windPeriodDuration / octave;
-                    if (t2 <= 0) continue;
-                    Random.InitState((int)(t / t2));
+                    long window = env.m_windPeriodDuration / octave;
+                    if (window <= 0) continue;
+                    Random.InitState((int)(t / window));
                     angleRad += Random.value * (Mathf.PI * 2f / octave);
                     strength += -0.5f / octave + Random.value / octave;
                 }
